@@ -115,7 +115,7 @@ namespace ProtobufParser
                                 if (i == tempKeyChain.Count() && ((Dictionary<string, object>)testObj).ContainsKey(entry + " (alternate)") && prioritizeString)
                                 {
                                     //if this is the last entry and testobj contains the "same" key entry with an "(alternate)" tag, return these result instead of parsing the below value normally
-                                    return ((Dictionary<string, object>)testObj).Last();
+                                    return ((Dictionary<string, object>)testObj)[entry + " (alternate)"];
                                 }
                             }
 
@@ -264,10 +264,10 @@ namespace ProtobufParser
                         protoBinaryDictionary.Add(tagAndType[0].ToString(), varintBytes);
                     }
                 }
-                else if (typeLength == 8)
+                else if (typeLength == 8 || typeLength == 4)
                 {
-                    byte[] bytesExtract = new byte[8];
-                    for (int byteLoc = 0; byteLoc < 8; byteLoc++)
+                    byte[] bytesExtract = new byte[typeLength];
+                    for (int byteLoc = 0; byteLoc < typeLength; byteLoc++)
                     {
                         bytesExtract[byteLoc] = protoBufFile[currentPosition];
                         currentPosition++;
@@ -550,7 +550,7 @@ namespace ProtobufParser
 
                             if (returnDict.ContainsKey(tagAndType[0].ToString()))
                             {
-                                if (returnDict[tagAndType[0].ToString()].GetType() == typeof(List<object>))
+                                if ((asBinary ? returnDictBinary : returnDict)[tagAndType[0].ToString()].GetType() == typeof(List<object>))
                                 {
                                     //if repeat key and value is already a list - just add object to the list
                                     if (asBinary)
@@ -567,8 +567,8 @@ namespace ProtobufParser
                                     //if one tag has repeat values - turn the dict value into a list containing all the repeat values
                                     if (asBinary)
                                     {
-                                        var returnList = new List<object>() { returnDict[tagAndType[0].ToString()], result };
-                                        returnDict[tagAndType[0].ToString()] = returnList;
+                                        var returnList = new List<object>() { returnDictBinary[tagAndType[0].ToString()], result };
+                                        returnDictBinary[tagAndType[0].ToString()] = returnList;
                                     }
                                     else
                                     {
