@@ -11,7 +11,7 @@ namespace ProtobufParser.Tests
     public class ProtobufFileParserTests
     {
         //20 = 7, 1 = 150, 2 = "hello", 3 = {2 = 1}, 4 = {1 = 42}, 3 = {2 = 2}
-        private static readonly byte[] Sample = Convert.FromHexString("A00107" + "089601" + "120568656C6C6F" + "1A021001" + "2202082A" + "1A021002");
+        private const string Sample = "A00107" + "089601" + "120568656C6C6F" + "1A021001" + "2202082A" + "1A021002";
 
         private static ProtobufFileParser Parse(string hex, bool alts = false)
         {
@@ -29,13 +29,13 @@ namespace ProtobufParser.Tests
             if (fromFile)
             {
                 var path = Path.GetTempFileName();
-                File.WriteAllBytes(path, Sample);
+                File.WriteAllBytes(path, Convert.FromHexString(Sample));
                 parser.ParseProtobuf(null, path, false);
                 File.Delete(path);
             }
             else
             {
-                parser.ParseProtobuf(Sample, null, false);
+                parser.ParseProtobuf(Convert.FromHexString(Sample), null, false);
             }
 
             var dict = (Dictionary<string, object>)parser.ReturnEntireDictionary();
@@ -69,9 +69,7 @@ namespace ProtobufParser.Tests
         [Fact]
         public void BinaryDictionaryHoldsRawBytes()
         {
-            var parser = new ProtobufFileParser();
-            parser.ParseProtobuf(Sample, null, false);
-            var binary = (Dictionary<string, object>)parser.ReturnEntireBinaryDictionary();
+            var binary = (Dictionary<string, object>)Parse(Sample).ReturnEntireBinaryDictionary();
             Assert.Equal(new List<int> { 0x96, 0x01 }, binary["1"]);
             Assert.Equal(new List<int> { 42 }, ((Dictionary<string, object>)binary["4"])["1"]);
         }
@@ -79,8 +77,7 @@ namespace ProtobufParser.Tests
         [Fact]
         public void BinaryDictionaryKeepsRepeatedNestedMessagesAsList()
         {
-            var parser = Parse("0801" + "120C" + "2A020801" + "2A020802" + "2A020803");
-            var binary = (Dictionary<string, object>)parser.ReturnEntireBinaryDictionary();
+            var binary = (Dictionary<string, object>)Parse("0801" + "120C" + "2A020801" + "2A020802" + "2A020803").ReturnEntireBinaryDictionary();
             var items = (List<object>)((Dictionary<string, object>)binary["2"])["5"];
             Assert.Equal(3, items.Count);
             Assert.Equal(new List<int> { 3 }, ((Dictionary<string, object>)items[2])["1"]);
@@ -89,8 +86,7 @@ namespace ProtobufParser.Tests
         [Fact]
         public void FindKeyFollowsPathsAndAlternates()
         {
-            var parser = new ProtobufFileParser();
-            parser.ParseProtobuf(Sample, null, false);
+            var parser = Parse(Sample);
             Assert.Equal(1L, parser.FindKey(@"3\0\2", false));
             Assert.Null(parser.FindKey(@"4\9", false));
 
