@@ -161,9 +161,27 @@ namespace ProtobufParser
             }
         }
 
+        private void AddOrAppend(Dictionary<string, object> dict, string key, object value)
+        {
+            if (!dict.ContainsKey(key))
+            {
+                dict.Add(key, value);
+            }
+            else if (dict[key].GetType() == typeof(List<object>))
+            {
+                //if repeat key and value is already a list - just add object to the list
+                ((List<object>)dict[key]).Add(value);
+            }
+            else
+            {
+                //if one tag has repeat values - turn the dict value into a list containing all the repeat values
+                dict[key] = new List<object>() { dict[key], value };
+            }
+        }
+
         private void HandleBytes()
         {
-            do
+            while (currentPosition < protoBufFile.Length)
             {
                 //variable for looping through to proper location
                 int i = currentPosition;
@@ -258,11 +276,8 @@ namespace ProtobufParser
                         currentPosition++;
                     } while (Convert.ToString(protoBufFile[currentPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1");
 
-                    if (!protoDictionary.ContainsKey(tagAndType[0].ToString()))
-                    {
-                        protoDictionary.Add(tagAndType[0].ToString(), CalculateVarintValueAsInt64(varintBytes));
-                        protoBinaryDictionary.Add(tagAndType[0].ToString(), varintBytes);
-                    }
+                    AddOrAppend(protoDictionary, tagAndType[0].ToString(), CalculateVarintValueAsInt64(varintBytes));
+                    AddOrAppend(protoBinaryDictionary, tagAndType[0].ToString(), varintBytes);
                 }
                 else if (typeLength == 8 || typeLength == 4)
                 {
@@ -273,10 +288,10 @@ namespace ProtobufParser
                         currentPosition++;
                     }
 
-                    protoDictionary.Add(tagAndType[0].ToString(), bytesExtract);
-                    protoBinaryDictionary.Add(tagAndType[0].ToString(), bytesExtract);
+                    AddOrAppend(protoDictionary, tagAndType[0].ToString(), bytesExtract);
+                    AddOrAppend(protoBinaryDictionary, tagAndType[0].ToString(), bytesExtract);
                 }
-            } while (currentPosition < protoBufFile.Length);
+            }
 
             //sort the results by tag number
             Dictionary<string, int> tempDic = new Dictionary<string, int>(); //stores tags in string for sorting
@@ -455,13 +470,13 @@ namespace ProtobufParser
                             var tempVal2 = BitConverter.ToUInt64(bytesExtract, 0);
                             var tempVal3 = BitConverter.ToDouble(bytesExtract, 0);
 
-                            returnDict.Add(tagAndType[0].ToString(), tempVal2);
-                            returnDictBinary.Add(tagAndType[0].ToString(), bytesExtract);
+                            AddOrAppend(returnDict, tagAndType[0].ToString(), tempVal2);
+                            AddOrAppend(returnDictBinary, tagAndType[0].ToString(), bytesExtract);
 
                             if (showAlternates)
                             {
-                                returnDict.Add(tagAndType[0].ToString() + " (alternate)", tempVal3);
-                                returnDictBinary.Add(tagAndType[0].ToString() + " (alternate)", bytesExtract);
+                                AddOrAppend(returnDict, tagAndType[0].ToString() + " (alternate)", tempVal3);
+                                AddOrAppend(returnDictBinary, tagAndType[0].ToString() + " (alternate)", bytesExtract);
                             }
 
                             break;
@@ -480,8 +495,8 @@ namespace ProtobufParser
                                 localPosition++;
                             }
                             var tempVal4 = BitConverter.ToUInt32(bytesExtract2, 0);
-                            returnDict.Add(tagAndType[0].ToString(), tempVal4);
-                            returnDictBinary.Add(tagAndType[0].ToString(), bytesExtract2);
+                            AddOrAppend(returnDict, tagAndType[0].ToString(), tempVal4);
+                            AddOrAppend(returnDictBinary, tagAndType[0].ToString(), bytesExtract2);
                             break;
 
                         case -1:
@@ -500,8 +515,8 @@ namespace ProtobufParser
                                 localPosition++;
                             } while (Convert.ToString(passedBytes[localPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1"); //works -test
 
-                            returnDict.Add(tagAndType[0].ToString(), CalculateVarintValueAsInt64(varintBytes));
-                            returnDictBinary.Add(tagAndType[0].ToString(), varintBytes);
+                            AddOrAppend(returnDict, tagAndType[0].ToString(), CalculateVarintValueAsInt64(varintBytes));
+                            AddOrAppend(returnDictBinary, tagAndType[0].ToString(), varintBytes);
 
                             break;
 
@@ -591,8 +606,8 @@ namespace ProtobufParser
                                     //store any ascii chars detected as char array
                                     if (bytesExtract3.Length != 0 && AreAllCharactersViewable(bytesExtract3))
                                     {
-                                        returnDict.Add(tagAndType[0].ToString() + " (alternate)", bytesExtract3);
-                                        returnDictBinary.Add(tagAndType[0].ToString() + " (alternate)", bytesExtract3);
+                                        AddOrAppend(returnDict, tagAndType[0].ToString() + " (alternate)", bytesExtract3);
+                                        AddOrAppend(returnDictBinary, tagAndType[0].ToString() + " (alternate)", bytesExtract3);
                                     }
                                 }
                             }

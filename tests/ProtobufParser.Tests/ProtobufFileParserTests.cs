@@ -55,15 +55,23 @@ namespace ProtobufParser.Tests
             var nested = (Dictionary<string, object>)dict["3"];
             Assert.Equal(BitConverter.ToUInt64(BitConverter.GetBytes(1.5)), nested["1"]);
             Assert.Equal(1.5, nested["1 (alternate)"]);
+
+            //repeated fields in a nested message keep every alternate
+            dict = (Dictionary<string, object>)Parse("1A1A" + "09000000000000F83F" + "09000000000000F03F" + "12026869" + "12026861", true).ReturnEntireDictionary();
+            nested = (Dictionary<string, object>)dict["3"];
+            Assert.Equal(new List<object> { 1.5, 1.0 }, nested["1 (alternate)"]);
+            Assert.Equal(new List<object> { "hi"u8.ToArray(), "ha"u8.ToArray() }, nested["2 (alternate)"]);
         }
 
         [Fact]
-        public void TopLevel32BitFieldKeepsItsFourBytes()
+        public void TopLevel32BitAndRepeatedFieldsAreKept()
         {
-            var dict = (Dictionary<string, object>)Parse("0805" + "150000C03F" + "1809").ReturnEntireDictionary();
-            Assert.Equal(new[] { "1", "2", "3" }, dict.Keys);
-            Assert.Equal(new byte[] { 0x00, 0x00, 0xC0, 0x3F }, dict["2"]);
-            Assert.Equal(9L, dict["3"]);
+            var dict = (Dictionary<string, object>)Parse("0805" + "150000C03F" + "1809" + "150000803F" + "180A" + "2204" + "08010802").ReturnEntireDictionary();
+            Assert.Equal(new[] { "1", "2", "3", "4" }, dict.Keys);
+            Assert.Equal(new List<object> { new byte[] { 0x00, 0x00, 0xC0, 0x3F }, new byte[] { 0x00, 0x00, 0x80, 0x3F } }, dict["2"]);
+            Assert.Equal(new List<object> { 9L, 10L }, dict["3"]);
+            Assert.Equal(new List<object> { 1L, 2L }, ((Dictionary<string, object>)dict["4"])["1"]);
+            Assert.Empty((Dictionary<string, object>)Parse("").ReturnEntireDictionary());
         }
 
         [Fact]
