@@ -215,7 +215,7 @@ namespace ProtobufParser
                     var strLengthList = new List<int>();
                     do
                     {
-                        strLengthList.Add((int)protoBufFile[currentPosition]);
+                        strLengthList.Add(protoBufFile[currentPosition]);
                         currentPosition++;
                     } while (Convert.ToString(protoBufFile[currentPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1"); //checks if first bit is 0 which indicates end of the length
 
@@ -272,7 +272,7 @@ namespace ProtobufParser
                     var varintBytes = new List<int>();
                     do
                     {
-                        varintBytes.Add((int)protoBufFile[currentPosition]);
+                        varintBytes.Add(protoBufFile[currentPosition]);
                         currentPosition++;
                     } while (Convert.ToString(protoBufFile[currentPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1");
 
@@ -344,7 +344,7 @@ namespace ProtobufParser
             {
                 //for tags under 15
                 tag = Convert.ToInt32(binaryString.Substring(1, 4), 2);
-                headerLength = (int)1; //this is always 1 for short tags (the header byte casted to int)
+                headerLength = 1; //this is always 1 for short tags
                 wireType = Convert.ToInt32(binaryString.Substring(5), 2);
             }
 
@@ -359,7 +359,7 @@ namespace ProtobufParser
             var returnList = new List<int>();
             do
             {
-                returnList.Add((int)protoBufFile[currentPosition]);
+                returnList.Add(protoBufFile[currentPosition]);
             } while (Convert.ToString(protoBufFile[currentPosition], 2).PadLeft(8, '0').Substring(0, 1) == "1"); //works -test
 
             return returnList;
@@ -510,7 +510,7 @@ namespace ProtobufParser
                                 {
                                     return passedBytes;
                                 }
-                                varintBytes.Add((int)passedBytes[localPosition]);
+                                varintBytes.Add(passedBytes[localPosition]);
                                 typeLength++;
                                 localPosition++;
                             } while (Convert.ToString(passedBytes[localPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1"); //works -test
@@ -534,7 +534,7 @@ namespace ProtobufParser
                                 {
                                     return passedBytes;
                                 }
-                                strLengthList.Add((int)passedBytes[localPosition]);
+                                strLengthList.Add(passedBytes[localPosition]);
                                 localPosition++;
 
                             } while (Convert.ToString(passedBytes[localPosition - 1], 2).PadLeft(8, '0').Substring(0, 1) == "1");
