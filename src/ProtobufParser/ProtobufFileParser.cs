@@ -387,7 +387,6 @@ namespace ProtobufParser
                     }
                 }
 
-                object returnObj = null; //the catch-all that will be returned
                 var returnDict = new Dictionary<string, object>(); //storing the output of this method for traditional parsing
                 var returnDictBinary = new Dictionary<string, object>(); //storing the output of this method for binary parsing
                 var localPosition = 0; //used like above "currentPosition" to track position while method iterates through block
@@ -467,15 +466,13 @@ namespace ProtobufParser
                                 bytesExtract[byteLoc] = passedBytes[localPosition];
                                 localPosition++;
                             }
-                            var tempVal2 = BitConverter.ToUInt64(bytesExtract, 0);
-                            var tempVal3 = BitConverter.ToDouble(bytesExtract, 0);
 
-                            AddOrAppend(returnDict, tagAndType[0].ToString(), tempVal2);
+                            AddOrAppend(returnDict, tagAndType[0].ToString(), BitConverter.ToUInt64(bytesExtract, 0));
                             AddOrAppend(returnDictBinary, tagAndType[0].ToString(), bytesExtract);
 
                             if (showAlternates)
                             {
-                                AddOrAppend(returnDict, tagAndType[0].ToString() + " (alternate)", tempVal3);
+                                AddOrAppend(returnDict, tagAndType[0].ToString() + " (alternate)", BitConverter.ToDouble(bytesExtract, 0));
                                 AddOrAppend(returnDictBinary, tagAndType[0].ToString() + " (alternate)", bytesExtract);
                             }
 
@@ -494,8 +491,7 @@ namespace ProtobufParser
                                 bytesExtract2[byteLoc] = passedBytes[localPosition];
                                 localPosition++;
                             }
-                            var tempVal4 = BitConverter.ToUInt32(bytesExtract2, 0);
-                            AddOrAppend(returnDict, tagAndType[0].ToString(), tempVal4);
+                            AddOrAppend(returnDict, tagAndType[0].ToString(), BitConverter.ToUInt32(bytesExtract2, 0));
                             AddOrAppend(returnDictBinary, tagAndType[0].ToString(), bytesExtract2);
                             break;
 
@@ -619,8 +615,7 @@ namespace ProtobufParser
                             return passedBytes;
 
                         default:
-                            returnObj = passedBytes;
-                            return returnObj;
+                            return passedBytes;
                     }
                 } while (localPosition < passedBytes.Length);
 
