@@ -124,7 +124,7 @@ namespace ProtobufParser
                         }
                         else if (testObj.GetType() == typeof(Dictionary<object, object>))
                         {
-                            testObj = SearchSubDictionary2(entry, (Dictionary<object, object>)testObj);
+                            testObj = SearchPlistDictionary(entry, (Dictionary<object, object>)testObj);
                         }
                     }
                 }
@@ -149,7 +149,7 @@ namespace ProtobufParser
             }
         }
 
-        private object SearchSubDictionary2(string targetKey, Dictionary<object, object> parentNode)
+        private object SearchPlistDictionary(string targetKey, Dictionary<object, object> parentNode)
         {
             if (parentNode.ContainsKey(targetKey))
             {
@@ -686,8 +686,8 @@ namespace ProtobufParser
         public static bool IsUnicode(string input)
         {
             var asciiBytesCount = Encoding.ASCII.GetByteCount(input);
-            var unicodBytesCount = Encoding.UTF8.GetByteCount(input);
-            return asciiBytesCount != unicodBytesCount;
+            var unicodeBytesCount = Encoding.UTF8.GetByteCount(input);
+            return asciiBytesCount != unicodeBytesCount;
         }
 
         private int GetObjectSize(int wireType)
